@@ -34,3 +34,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyFileVersion("1.0.0.0")]
 [assembly: AssemblyProgramId(93)]
 [assembly: AssemblyProgramWebId(1)]
+[assembly: InternalsVisibleTo("ClubGGConverter.Tests")]

@@ -16,13 +16,11 @@ using System.Windows.Media.Imaging;
 using Common;
 using Common.App;
 using ClubGG.App;
-using ClubGGGui.Utils;
 using System.Windows.Controls;
 using System.Windows.Shell;
 using System.ComponentModel;
 using System.Diagnostics;
 using Microsoft.Web.WebView2.Core;
-using Common.Logic_Bridges;
 using System.Diagnostics.Eventing.Reader;
 
 namespace ClubGGGui

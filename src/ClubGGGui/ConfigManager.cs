@@ -27,7 +27,7 @@ namespace ClubGGGui
 		public Int32 TimeZoneShift { get; set; } = 0;
 		public String OutputDir { get; set; } = @"C:\HandHistory\HudsEmulator\PokerStars";
 		public Boolean DisableHuds { get; set; } = false;
-		public OutputFormat OutputFormat { get; set; } = OutputFormat.PokerStars;
+		public OutputFormat OutputFormat { get; set; } = OutputFormat.APT_OUTPUT_POKERSTARS;
 		public String PokerInstallDir { get; set; } = @"C:\Program Files (x86)\ClubGG";
 		public String UILanguage { get; set; } = "en";
 
@@ -87,7 +87,7 @@ namespace ClubGGGui
 					case "disableHuds": DisableHuds = bool.TryParse(value, out var huds) && huds; break;
 					// Enum.TryParse accepts the numeric form that SaveSettings writes as well as a
 					// member name; anything else falls back to PokerStars.
-					case "outputFormat": OutputFormat = Enum.TryParse(value, out OutputFormat format) ? format : OutputFormat.PokerStars; break;
+					case "outputFormat": OutputFormat = Enum.TryParse(value, out OutputFormat format) ? format : OutputFormat.APT_OUTPUT_POKERSTARS; break;
 					case "outputDir": OutputDir = value; break;
 					case "pokerInstallDir": PokerInstallDir = value; break;
 					case "uiLanguage": UILanguage = value; break;

@@ -115,6 +115,24 @@ namespace Common.App
     {
         protected string _currentUiLanguage;
         private ResourceDictionary _dictCommon;
+
+        /// <summary>
+        /// The window icon that the shared windows bind.
+        /// </summary>
+        public static string IconPathMultilanguage { get; } = "pack://application:,,,/src/Common/App/icons/app_icon.png";
+
+        /// <summary>
+        /// Binding source for the shared strings: Items[KEY] gives KEY in the current language.
+        /// </summary>
+        public static CommonResources CommonResourceLoader { get; } = new CommonResources();
+
+        public class CommonResources
+        {
+            public ResourceDictionary Items
+            {
+                get { return (Current as MultilanguageApp).GetCommonLanguageDictionary(); }
+            }
+        }
         
         /// <summary>
         /// The base returns null, so a derived app must override this with at least an "en" entry;

@@ -6,10 +6,6 @@
  * driven by the MANAGEMENT_IDS table. GetEventViewerRecords reads .NET Runtime events that mention
  * the app, then writes a marker event so the next call starts after it.
  */
-using Common.Jsons;
-using Common.Jsons.GGNetwork;
-using GGNetwork;
-using GGNetwork.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -341,12 +337,11 @@ namespace Common.Utils
             long size_conv = Diagnostics.GetDirSize(converter_output_dir);
             long files_count_conv = Diagnostics.GetFileCount(converter_output_dir);
 
-            // Only size triggers this warning. The file count is reported but never tested, and
-            // this warning is not written to the log file.
+            // Only size triggers this warning. The file count is reported but never tested.
             if (size_conv > 1024 * 1024 * 1024)
             {
                 diagnostic_needed = true;
-                Logger.GetLogger("Diag").WriteWarning(String.Format("Converted history folder size is {0} bytes, and history files count is {1} files, this can cause freezes during game, please remove old files", size_conv, files_count_conv), logToFile: false, logToBugSnag: true, "Diagnostics");
+                Logger.GetLogger("Diag").WriteWarning(String.Format("Converted history folder size is {0} bytes, and history files count is {1} files, this can cause freezes during game, please remove old files", size_conv, files_count_conv), true, true, "Diagnostics");
             }
 
             // The process report runs only when a limit was crossed, because sampling takes

@@ -9,7 +9,6 @@
  * kickers.
  */
 using ClubGG_converter.ClubGG;
-using Hand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -324,14 +323,14 @@ namespace Common.HandConverter.CardsParser
         }
 
         /// <summary>
-        /// Sorts allCards with CardValueComparer, then counts the longest stretch of adjacent cards
-        /// that share a suit, so cards of one suit must be adjacent in that order. bottomIndex ends
-        /// one past the last card of that stretch.
+        /// Sorts allCards by suit and then by value, so all cards of one suit stand together, then
+        /// counts the longest stretch of adjacent cards that share a suit. bottomIndex ends one
+        /// past the last card of that stretch.
         /// </summary>
         protected CardsCombination CheckFlush(List<Card> allCards)
         {
             CardValueComparer comparer = new CardValueComparer();
-            allCards.Sort(comparer);
+            allCards.Sort((x, y) => x.Suit != y.Suit ? x.Suit.CompareTo(y.Suit) : comparer.Compare(x, y));
             int i = 1;
 
             int flushCounter = 1;

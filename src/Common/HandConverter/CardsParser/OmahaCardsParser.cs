@@ -6,7 +6,6 @@
  */
 using ClubGG_converter.ClubGG;
 using Common.HandConverter.CardsParser;
-using Hand;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,13 @@
+/*
+ * The statistics overlays the saved settings can choose between.
+ */
+namespace Common.Hud
+{
+    public class HudTable
+    {
+        public enum HudType
+        {
+            POKER_STARS
+        }
+    }
+}
