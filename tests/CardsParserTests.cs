@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using Common.HandConverter;
+using Common.HandConverter.CardsParser;
+using Xunit;
+
+namespace ClubGGConverter.Tests
+{
+    public class CardsParserTests
+    {
+        private static List<string> Cards(string text)
+        {
+            return new List<string>(text.Split(' '));
+        }
+
+        private static OmahaCardsParser Omaha(string board, string hole)
+        {
+            return new OmahaCardsParser(Cards(board), Cards(hole), Hand.GameType.OMAHA);
+        }
+
+        [Theory]
+        [InlineData("Jh Td 3c 4c", "Th 6d 4s 3h", 1)]
+        [InlineData("Th 6d 4s 3h", "Jh Td 3c 4c", -1)]
+        [InlineData("Jh Td 3c 4c", "Js Tc 5h 6h", 0)]
+        public void OmahaComparesTheBestTwoPlusThree(string first, string second, int expected)
+        {
+            const string board = "9h 8d 7c 2s 2d";
+            Assert.Equal(expected, Omaha(board, first).CompareCombination(Omaha(board, second)));
+        }
+
+        [Fact]
+        public void FiveHoleCardsLoseTheLowestCardOutsideTheCombination()
+        {
+            OmahaCardsParser hand = new OmahaCardsParser(Cards("9h 8d 7c 2s 2d"), Cards("Jh Td 3c 4c 5s"), Hand.GameType.OMAHA_5_CARDS);
+
+            List<string> kept = hand.getPlayerCardsWithoutUseless(4, out List<string> removed);
+
+            Assert.Equal(new[] { "Jh", "Td", "4c", "5s" }, kept);
+            Assert.Equal(new[] { "3c" }, removed);
+        }
+
+        [Theory]
+        [InlineData("Ah 2d 3c 9s Kd", "4h 5s", "Kh Qh", CombinationType.Street, 1)]
+        [InlineData("2h 5c 7h 9h Jd", "Ah Kh", "8c Tc", CombinationType.Flush, 1)]
+        [InlineData("2h 5h 7h 7c 9d", "Ah Kh", "7s 9s", CombinationType.Flush, -1)]
+        [InlineData("Kc 9s 8h 2d 3c", "8d 6c", "8c 5h", CombinationType.Pair, 1)]
+        public void HoldemFindsTheCombinationAndRanksTheHands(string board, string first, string second, CombinationType firstType, int expected)
+        {
+            HoldemCardsParser firstHand = new HoldemCardsParser(Cards(board), Cards(first));
+            HoldemCardsParser secondHand = new HoldemCardsParser(Cards(board), Cards(second));
+
+            Assert.Equal(firstType, firstHand.PlayerCombo.combinationType);
+            Assert.Equal(expected, firstHand.CompareCombination(secondHand));
+        }
+
+        [Fact]
+        public void MalformedCardThrows()
+        {
+            Assert.ThrowsAny<Exception>(() => new HoldemCardsParser(Cards("Ah 2d 3c 9s Kx"), Cards("4h 5s")));
+        }
+    }
+}
