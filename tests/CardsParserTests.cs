@@ -40,16 +40,16 @@ namespace ClubGGConverter.Tests
         }
 
         [Theory]
-        [InlineData("Ah 2d 3c 9s Kd", "4h 5s", "Kh Qh", CombinationType.Street, 1)]
-        [InlineData("2h 5c 7h 9h Jd", "Ah Kh", "8c Tc", CombinationType.Flush, 1)]
-        [InlineData("2h 5h 7h 7c 9d", "Ah Kh", "7s 9s", CombinationType.Flush, -1)]
-        [InlineData("Kc 9s 8h 2d 3c", "8d 6c", "8c 5h", CombinationType.Pair, 1)]
-        public void HoldemFindsTheCombinationAndRanksTheHands(string board, string first, string second, CombinationType firstType, int expected)
+        [InlineData("Ah 2d 3c 9s Kd", "4h 5s", "Kh Qh", "Street", 1)]
+        [InlineData("2h 5c 7h 9h Jd", "Ah Kh", "8c Tc", "Flush", 1)]
+        [InlineData("2h 5h 7h 7c 9d", "Ah Kh", "7s 9s", "Flush", -1)]
+        [InlineData("Kc 9s 8h 2d 3c", "8d 6c", "8c 5h", "Pair", 1)]
+        public void HoldemFindsTheCombinationAndRanksTheHands(string board, string first, string second, string firstType, int expected)
         {
             HoldemCardsParser firstHand = new HoldemCardsParser(Cards(board), Cards(first));
             HoldemCardsParser secondHand = new HoldemCardsParser(Cards(board), Cards(second));
 
-            Assert.Equal(firstType, firstHand.PlayerCombo.combinationType);
+            Assert.Equal(firstType, firstHand.PlayerCombo.getComboTypeStr());
             Assert.Equal(expected, firstHand.CompareCombination(secondHand));
         }
 
