@@ -31,11 +31,11 @@ namespace ClubGGConverter.Tests
         [Fact]
         public void FiveHoleCardsLoseTheLowestCardOutsideTheCombination()
         {
-            OmahaCardsParser hand = new OmahaCardsParser(Cards("9h 8d 7c 2s 2d"), Cards("Jh Td 3c 4c 5s"), Hand.GameType.OMAHA_5_CARDS);
+            OmahaCardsParser hand = new OmahaCardsParser(Cards("9h 8d 7c 2s 2d"), Cards("Jh 5s Td 4c 3c"), Hand.GameType.OMAHA_5_CARDS);
 
             List<string> kept = hand.getPlayerCardsWithoutUseless(4, out List<string> removed);
 
-            Assert.Equal(new[] { "Jh", "Td", "4c", "5s" }, kept);
+            Assert.Equal(new[] { "Jh", "5s", "Td", "4c" }, kept);
             Assert.Equal(new[] { "3c" }, removed);
         }
 
