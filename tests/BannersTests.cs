@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using InfoBanners;
 using Xunit;
 
@@ -18,12 +19,16 @@ namespace ClubGGConverter.Tests
                 Directory.Delete(_store, true);
         }
 
-        private static LoopbackServer ServeBanners(string answer)
+        /// <summary>
+        /// The first unavailable requests for the list get 503.
+        /// </summary>
+        private static LoopbackServer ServeBanners(string answer, int unavailable = 0)
         {
             LoopbackServer server = null;
-            server = new LoopbackServer(path => path == "/banners"
-                ? (200, Encoding.UTF8.GetBytes(answer.Replace("BASE/", server.BaseUrl)))
-                : (200, Encoding.UTF8.GetBytes("image " + path)));
+            server = new LoopbackServer(path => path != "/banners"
+                ? (200, Encoding.UTF8.GetBytes("image " + path))
+                : unavailable-- > 0 ? (503, new byte[0])
+                : (200, Encoding.UTF8.GetBytes(answer.Replace("BASE/", server.BaseUrl))));
             return server;
         }
 
@@ -54,6 +59,18 @@ namespace ClubGGConverter.Tests
 
                 Load(server);
                 Assert.Equal(5, server.Requests.Count);
+            }
+        }
+
+        [Fact]
+        public void ErrorAnswerIsAskedForAgain()
+        {
+            using (LoopbackServer server = ServeBanners("{\"status\":\"ok\",\"data\":[{\"file\":\"BASE/img/a.png\",\"link\":\"\",\"title\":0}]}", 1))
+            {
+                Task<Banners> load = Task.Run(() => Load(server));
+
+                Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Single(load.Result.GetBanners());
             }
         }
 

@@ -41,6 +41,10 @@ namespace ClubGGConverter.Tests
 
         [Theory]
         [InlineData("Ah 2d 3c 9s Kd", "4h 5s", "Kh Qh", "Street", 1)]
+        [InlineData("2d 3c 4s 9h Kd", "Ah 5c", "5h 6h", "Street", -1)]
+        [InlineData("5d 6c 7s 8h Kd", "9c Ah", "9d Tc", "Street", -1)]
+        [InlineData("5h 6h 7h 8h Kh", "9h Ah", "4h 2c", "StreetFlush", 1)]
+        [InlineData("2h 3h 4h 5h 9c", "Ah Kd", "6h 7c", "StreetFlush", -1)]
         [InlineData("2h 5c 7h 9h Jd", "Ah Kh", "8c Tc", "Flush", 1)]
         [InlineData("2h 5h 7h 7c 9d", "Ah Kh", "7s 9s", "Flush", -1)]
         [InlineData("Kc 9s 8h 2d 3c", "8d 6c", "8c 5h", "Pair", 1)]

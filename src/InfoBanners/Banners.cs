@@ -39,16 +39,18 @@ namespace InfoBanners
         public void Load(string bannersGetApiLink)
         {
             string responseBannersData = "";
-            WebRequest request = WebRequest.Create(bannersGetApiLink);
+            WebRequest request = null;
             WebResponse response = null;
             bool goodResponse = false;
             int attemptCount = 5;
 
             // Retries without a limit: each failure waits 1 s, and every fifth consecutive failure
             // waits 60 s and restarts the count, so the waits run 1, 1, 1, 1, 60 seconds and then
-            // repeat.
+            // repeat. Each attempt creates a new request, because one that got an error answer
+            // only throws that answer again.
             while (!goodResponse)
             {
+                request = WebRequest.Create(bannersGetApiLink);
                 try
                 {
                     response = request.GetResponse();

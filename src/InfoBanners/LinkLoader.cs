@@ -74,15 +74,17 @@ namespace InfoBanners
         public void Init()
         {
             string responseInfoData = string.Empty;
-            WebRequest request = WebRequest.Create(INFO_API_LINK);
+            WebRequest request = null;
             WebResponse response = null;
             bool goodResponse = false;
             int attemptCount = 5;
 
             // No attempt limit: each failure waits 1 s, and every fifth consecutive failure waits
-            // 60 s before the count restarts.
+            // 60 s before the count restarts. Each attempt creates a new request, because one that
+            // got an error answer only throws that answer again.
             while (!goodResponse)
             {
+                request = WebRequest.Create(INFO_API_LINK);
                 try
                 {
                     response = request.GetResponse();

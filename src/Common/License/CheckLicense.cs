@@ -3,11 +3,13 @@
  * uid and this machine's hardware id through LicenseRequest and reads the decrypted answer, a JSON
  * object: {"status":"ok","days":N,"uid":N} grants the licence, anything else refuses it with its
  * "reason". No answer, an answer that cannot be decrypted or read, and a refusal all return false
- * with ErrorInfo set. Only a granted licence stores the uid in the saved settings and marks
- * LicenseResultContainer's IsLicenseValid.
+ * with ErrorInfo set. Only a granted licence stores the uid in the saved settings and in the
+ * registry value "uid" under HKCU\Software\<softName> (which MainWindow reads for its OPEN report),
+ * and marks LicenseResultContainer's IsLicenseValid.
  */
 using System;
 using Common.App.Settings;
+using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 
 namespace Common.License
@@ -77,6 +79,10 @@ namespace Common.License
 			Uid = (int)answer["uid"];
 			settings.license_settings.uid = Uid.ToString();
 			settings_manager.Settings = settings;
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\" + _soft_name))
+			{
+				key.SetValue("uid", Uid);
+			}
 			LicenseResultContainer.Instance.IsLicenseValid.InitializeTrue();
 			return true;
 		}

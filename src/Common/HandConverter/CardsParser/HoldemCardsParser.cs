@@ -272,11 +272,14 @@ namespace Common.HandConverter.CardsParser
 
                 ++i;
             }
-            // The last run is not closed by a gap, so it is measured after the loop.
+            // The last run is not closed by a gap, so it is measured, and a run of two to four
+            // cards taken back out, after the loop.
             if (maxStreetCounter > currentStreetCounter)
             {
                 currentStreetCounter = maxStreetCounter;
             }
+            if (maxStreetCounter < 5 && maxStreetCounter > 1)
+                streetCards.RemoveRange(streetCards.Count - maxStreetCounter, maxStreetCounter);
             // The -1 copies are removed again, leaving the caller's list with only its own cards,
             // sorted.
             foreach (Card item in tempAcardes)
@@ -374,13 +377,12 @@ namespace Common.HandConverter.CardsParser
                     checkCombo.combinationType = CombinationType.StreetFlush;
                 }
 
-                // CheckStreet's ranking value is discarded and rebuilt below from the re-sorted
-                // cards.
-                checkCombo.comboVals.Clear();
+                // A straight flush keeps CheckStreet's ranking value, the straight's own top card
+                // (5 for A-2-3-4-5, whose ace the sort puts last); a plain flush gets its values
+                // below.
                 checkCombo.combinationCards.Sort(comparer);
-                // A straight flush whose highest card after sorting has value 12 becomes
-                // RoyalFlush.
-                if (checkCombo.combinationType == CombinationType.StreetFlush && checkCombo.combinationCards[checkCombo.combinationCards.Count - 1].Val == 12)
+                // A straight flush whose top card has value 12 becomes RoyalFlush.
+                if (checkCombo.combinationType == CombinationType.StreetFlush && checkCombo.comboVals[0] == 12)
                     checkCombo.combinationType = CombinationType.RoyalFlush;
 
                 // Keeps only the five highest cards. With seven suited cards, k runs from 1 down
@@ -390,13 +392,9 @@ namespace Common.HandConverter.CardsParser
                     for (int k = checkCombo.combinationCards.Count - 1 - 5; k >= 0; --k)
                         checkCombo.combinationCards.RemoveAt(k);
                 }
-                // Straight flushes rank by their top card. A plain flush ranks by all five values,
-                // highest first, which CompareKickerCards compares in order.
-                if (checkCombo.combinationType == CombinationType.StreetFlush || checkCombo.combinationType == CombinationType.RoyalFlush)
-                {
-                    checkCombo.comboVals.Add(checkCombo.combinationCards[checkCombo.combinationCards.Count - 1].Val);
-                }
-                else
+                // Straight flushes rank by their top card, set above. A plain flush ranks by all five
+                // values, highest first, which CompareKickerCards compares in order.
+                if (checkCombo.combinationType == CombinationType.Flush)
                     for (int k = checkCombo.combinationCards.Count - 1; k >= 0; --k)
                         checkCombo.comboVals.Add(checkCombo.combinationCards[k].Val);
                 return checkCombo;
