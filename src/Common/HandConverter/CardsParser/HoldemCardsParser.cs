@@ -272,8 +272,8 @@ namespace Common.HandConverter.CardsParser
 
                 ++i;
             }
-            // The last run is not closed by a gap, so it is measured, and a run of two to four
-            // cards taken back out, after the loop.
+            // The last run is not closed by a gap, so it is measured after the loop, and a run of
+            // two to four cards is taken back out as a gap would.
             if (maxStreetCounter > currentStreetCounter)
             {
                 currentStreetCounter = maxStreetCounter;
