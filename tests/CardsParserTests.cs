@@ -28,10 +28,12 @@ namespace ClubGGConverter.Tests
             Assert.Equal(expected, Omaha(board, first).CompareCombination(Omaha(board, second)));
         }
 
-        [Fact]
-        public void FiveHoleCardsLoseTheLowestCardOutsideTheCombination()
+        [Theory]
+        [InlineData("9h 8d 7c 2s 2d")]
+        [InlineData("9h 8d")]
+        public void FiveHoleCardsLoseTheLowestCardOutsideTheCombination(string board)
         {
-            OmahaCardsParser hand = new OmahaCardsParser(Cards("9h 8d 7c 2s 2d"), Cards("Jh 5s Td 4c 3c"), Hand.GameType.OMAHA_5_CARDS);
+            OmahaCardsParser hand = new OmahaCardsParser(Cards(board), Cards("Jh 5s Td 4c 3c"), Hand.GameType.OMAHA_5_CARDS);
 
             List<string> kept = hand.getPlayerCardsWithoutUseless(4, out List<string> removed);
 
@@ -48,6 +50,8 @@ namespace ClubGGConverter.Tests
         [InlineData("2h 5c 7h 9h Jd", "Ah Kh", "8c Tc", "Flush", 1)]
         [InlineData("2h 5h 7h 7c 9d", "Ah Kh", "7s 9s", "Flush", -1)]
         [InlineData("Kc 9s 8h 2d 3c", "8d 6c", "8c 5h", "Pair", 1)]
+        [InlineData("Ah Kd Qc 9s 7h", "8c 2d", "8d 3c", "HighCard", 0)]
+        [InlineData("9h 9d 9c 5s 5d", "5h 2c", "3c 4d", "FullHouse", 0)]
         public void HoldemFindsTheCombinationAndRanksTheHands(string board, string first, string second, string firstType, int expected)
         {
             HoldemCardsParser firstHand = new HoldemCardsParser(Cards(board), Cards(first));
@@ -58,9 +62,11 @@ namespace ClubGGConverter.Tests
         }
 
         [Fact]
-        public void MalformedCardThrows()
+        public void MalformedCardThrowsAndEmptyTextIsNoCard()
         {
             Assert.ThrowsAny<Exception>(() => new HoldemCardsParser(Cards("Ah 2d 3c 9s Kx"), Cards("4h 5s")));
+            Assert.True(Card.ParseCard("") == null);
+            Assert.True(Card.ParseCard("Ah") != null);
         }
     }
 }

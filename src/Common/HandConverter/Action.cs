@@ -84,7 +84,7 @@ namespace Common.HandConverter
         // сумма в виде числа округляется и переводится в дробное число долларов
         public static float sumFromLong(long sum)
         {
-            if ((sum % 10).ToString().Length > 4)
+            if (sum % 10 >= 5)
                 sum = (sum / 10 + 1) * 10;
             else
                 sum = (sum / 10) * 10;

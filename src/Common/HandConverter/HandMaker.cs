@@ -282,7 +282,8 @@ namespace Common.HandConverter
                 if (hand.seats.ContainsKey(action.seat_number))
                 {
                     hand.seats[action.seat_number].took_action_in_hand = true;
-                    if (action.amount > 0)
+                    // An uncalled return is left out here, because its own case subtracts it.
+                    if (action.amount > 0 && action.action != Hand.ActionType.UNCALLED_BET_RETURN)
                         hand.seats[action.seat_number].total_bet += action.amount;
                 }
               
@@ -344,13 +345,14 @@ namespace Common.HandConverter
                 }
                 else if (action.action == Hand.ActionType.RAISE)
                 {
-                    if (max_rounds_bet[cur_round] == 0)
+                    // A round with no bet yet, or a seat with no bet in it, has no entry and counts 0.
+                    if (max_rounds_bet.GetValueOrDefault(cur_round) == 0)
                         action.action = Hand.ActionType.BET;
                     else
                     { // посчитать сколько в стаках было, какой рейз был сделан сверх максимального
                         // Example: the round max is 200, this seat already put in 50 and raises by
                         // 400. The first amount is 50+400=450 and the second is 400-200=200.
-                        action.stars_raise_first_amount = players_rounds_bets[cur_round][action.seat_number] + action.amount;
+                        action.stars_raise_first_amount = players_rounds_bets[cur_round].GetValueOrDefault(action.seat_number) + action.amount;
                         action.stars_raise_second_amount = action.amount - max_rounds_bet[cur_round];
                     }
                 }
@@ -628,7 +630,7 @@ namespace Common.HandConverter
         // по игроку
         public void dbg_EmulateFirstPerson() {
             Func<string> rndcard = () => {
-                return string.Format("{0}{1}", CARDS[rnd.Next(0, CARDS.Length-1)], SUITS[rnd.Next(0, SUITS.Length-1)]);
+                return string.Format("{0}{1}", CARDS[rnd.Next(0, CARDS.Length)], SUITS[rnd.Next(0, SUITS.Length)]);
             };
             // Looks for an existing first-person seat and for the seat of the remembered hero
             // nickname.

@@ -21,13 +21,18 @@ namespace Common.HandConverter.CardsParser
         public Card(sbyte Suit, sbyte Val) { this.Suit = Suit; this.Val = Val; }
 
 
+        /// <summary>
+        /// A null card equals only null, so the null that ParseCard returns can be tested with ==.
+        /// </summary>
         public static bool operator ==(Card obj1, Card obj2)
         {
+            if (obj1 is null || obj2 is null)
+                return obj1 is null && obj2 is null;
             return obj1.Suit == obj2.Suit && obj1.Val == obj2.Val;
         }
         public static bool operator !=(Card obj1, Card obj2)
         {
-            return (obj1.Suit != obj2.Suit || obj1.Val != obj2.Val);
+            return !(obj1 == obj2);
         }
         public override string ToString()
         {
@@ -37,8 +42,8 @@ namespace Common.HandConverter.CardsParser
         private static Card RandomCard()
         {
             Random rnd = new Random();
-            var rndSuit = (sbyte)(rnd.Next() % 3);
-            var rndVal = (sbyte)(rnd.Next() % 12);
+            var rndSuit = (sbyte)(rnd.Next() % 4);
+            var rndVal = (sbyte)(rnd.Next() % 13);
             return new Card(rndSuit, rndVal);
         }
         /// <summary>
@@ -63,8 +68,8 @@ namespace Common.HandConverter.CardsParser
         }
         public override bool Equals(object obj)
         {
-            // Only objects whose exact type is Card can be equal.
-            return ((obj.GetType() == typeof(Card)) && this == (Card)obj);
+            // Only objects whose exact type is Card can be equal, so null is not.
+            return (obj != null && (obj.GetType() == typeof(Card)) && this == (Card)obj);
         }
     }
 }

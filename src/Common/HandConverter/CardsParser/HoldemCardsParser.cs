@@ -28,8 +28,7 @@ namespace Common.HandConverter.CardsParser
         /// </summary>
         internal List<Card> board = new List<Card>();
         /// <summary>
-        /// Hole cards. These are filled the same way as board, and after a high-card result they
-        /// also serve as PlayerCombo.combinationCards.
+        /// Hole cards. These are filled the same way as board.
         /// </summary>
         internal List<Card> cards = new List<Card>();
 
@@ -44,8 +43,8 @@ namespace Common.HandConverter.CardsParser
         internal CardsCombination boardCombo;
         /// <summary>
         /// True when at least one hole card is among the best combination's cards, or when the hand
-        /// is only a high card. CompareCombination decides on this flag before it looks at any card
-        /// value.
+        /// is only a high card. CompareCombination decides on this flag when the two combinations
+        /// differ in type.
         /// </summary>
         public bool playersCombo;
         internal List<Card> comboCards;
@@ -135,11 +134,10 @@ namespace Common.HandConverter.CardsParser
             }
             else
             {
-                // A high card always counts as the player's, and its cards become the hole-card
-                // list itself. Two high-card hands are therefore compared on hole cards only, and
-                // the in-place sort in CompareKickerCards reorders this list.
+                // A high card always counts as the player's, and its cards are the five highest of
+                // board and hole cards, so two hands that both play the board's cards tie.
                 this.playersCombo = true;
-                this.PlayerCombo.combinationCards = this.cards;
+                this.PlayerCombo.combinationCards = resultCardsSet.OrderByDescending(card => card.Val).Take(5).ToList();
             }
         }
 
@@ -917,8 +915,7 @@ namespace Common.HandConverter.CardsParser
                     }
                     return compareResult;
                 // Both lists are sorted in place and walked from the highest card down using
-                // combo1's indices, so combo2 needs at least as many cards. For high-card hands
-                // these are the hole-card lists themselves.
+                // combo1's indices, so combo2 needs at least as many cards.
                 case CombinationType.HighCard:
                     compareResult = 0;
                     IComparer<Card> comparer = new CardValueComparer();
@@ -967,11 +964,12 @@ namespace Common.HandConverter.CardsParser
                 return result;
             }
 
-            // A hand that uses a hole card beats one that only plays the board.
+            // A hand that uses a hole card beats one that only plays the board, unless its hole card
+            // only repeats a board value and both combinations rank the same.
             if (this.PlayersCombo)
-                return 1;
+                return this.PlayerCombo.combinationType != combo.PlayerCombo.combinationType ? 1 : CompareKickerCards(this.PlayerCombo, combo.PlayerCombo);
             if (combo.PlayersCombo)
-                return -1;
+                return this.PlayerCombo.combinationType != combo.PlayerCombo.combinationType ? -1 : CompareKickerCards(this.PlayerCombo, combo.PlayerCombo);
             // When neither hand uses a hole card, both board combinations must share a type, or
             // the method throws. The full-hand combinations are then compared card by card.
             if (combo.BoardCombo.combinationType != this.BoardCombo.combinationType)

@@ -151,16 +151,12 @@ namespace Common.HandConverter.CardsParser
             out_removed_cds = new List<string>();
             var comparer = new CardValueComparer();
 
-            if (this.resultCombo == null)
-            {
-                return new List<string>();
-            }
-
             List<string> cds = new List<string>();
             List<Card> res_cds = new List<Card>(this.cards);
             List<Card> all_unused_cards = new List<Card>(this.cards);
 
-            foreach (var resultCombo in this.resultCombo.PlayerCombo.combinationCards)
+            // Without a resultCombo, as with fewer than three board cards, no hole card is used.
+            foreach (var resultCombo in this.resultCombo == null ? new List<Card>() : this.resultCombo.PlayerCombo.combinationCards)
             {
                 if (all_unused_cards.Contains(resultCombo))
                 {
