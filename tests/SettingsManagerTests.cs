@@ -58,12 +58,16 @@ namespace ClubGGConverter.Tests
         }
 
         [Fact]
-        public void CopyLeavesTheOriginalsNestedSettingsAlone()
+        public void CopyCarriesEveryChoiceAndLeavesTheOriginalsNestedSettingsAlone()
         {
             AppSettings original = new AppSettings();
             original.license_settings.uid = "1";
+            original.ui_language = "ru";
+            original.convert_settings.convert_plo_to_4cards = true;
 
             AppSettings copy = original.Copy();
+            Assert.Equal("ru", copy.ui_language);
+            Assert.True(copy.convert_settings.convert_plo_to_4cards);
             copy.license_settings.uid = "2";
             copy.convert_settings.currency_name = "GBP";
 

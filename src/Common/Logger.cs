@@ -87,13 +87,16 @@ namespace Common
         public static Logger GetLogger(string logger_name)
         {
             // Names are cached for the whole process, so repeated calls share one instance and
-            // therefore one file lock.
-            if (!loggers.ContainsKey(logger_name))
+            // therefore one file lock. The lock keeps threads asking at once from making two.
+            lock (loggers)
             {
-                loggers[logger_name] = new Logger(logger_name);
-            }
+                if (!loggers.ContainsKey(logger_name))
+                {
+                    loggers[logger_name] = new Logger(logger_name);
+                }
 
-            return loggers[logger_name];
+                return loggers[logger_name];
+            }
         }
 
         private void WriteLogMessage(string message, LogLevel message_level, bool no_ui = false, bool send = false, string send_category = "Diagnostics")

@@ -207,8 +207,8 @@ namespace Common.App
         /// <summary>
         /// Returns the language actually applied, with unknown codes falling back to "en".
         /// UiLanguage changes only when the app dictionary's source is really replaced, and it then
-        /// stores the requested code. For example, asking for "de" while on "ru" loads the English
-        /// files, sets UiLanguage to "de" and returns "en".
+        /// stores the applied code. For example, asking for "de" while on "ru" loads the English
+        /// files, sets UiLanguage to "en" and returns "en".
         /// </summary>
         public string SetUiLanguage(string langStr) 
         {
@@ -230,7 +230,7 @@ namespace Common.App
                     if (!appResourceString.Contains(dict.Source.OriginalString))
                     {
                         dict.Source = new Uri(appResourceString, UriKind.Relative);
-                        UiLanguage = langStr;
+                        UiLanguage = result;
                     }
                 }
                 // The shared table is checked separately, so a code known to the app table but not

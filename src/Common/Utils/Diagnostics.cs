@@ -110,7 +110,7 @@ namespace Common.Utils
         /// </summary>
         private static string buildProcessInfo(Process process)
         {
-            string result = "Name: " + process.ProcessName + ", ";
+            string result = "Name: " + process.ProcessName;
             try
             {
                 result = result + ", Executable: " + process.MainModule.FileName;
@@ -368,7 +368,7 @@ namespace Common.Utils
             if (onlyUnsent)
             {
                 string query = $"*[System/Provider/@Name='{logName}' and System/EventID=1001]";
-                var eventReader2 = new EventLogReader(new EventLogQuery("Application", PathType.LogName, query));
+                using var eventReader2 = new EventLogReader(new EventLogQuery("Application", PathType.LogName, query));
 
                 EventRecord record = eventReader2.ReadEvent();
                 while (record != null)
@@ -377,6 +377,7 @@ namespace Common.Utils
                     // a creation time are ignored.
                     if (record.TimeCreated != null && record.TimeCreated > timeFrom)
                         timeFrom = (DateTime)record.TimeCreated;
+                    record.Dispose();
                     record = eventReader2.ReadEvent();
                 }
             }
@@ -386,23 +387,25 @@ namespace Common.Utils
             string filter = String.Format("*[System/Provider/@Name='{0}' and System/TimeCreated/@SystemTime>='{1:s}']", ".NET Runtime", timeFrom.ToUniversalTime());
             // The filter uses the "s" format in UTC (yyyy-MM-ddTHH:mm:ss) with >=, so an event in
             // the same second as the marker is read again.
-            var eventReader = new EventLogReader(new EventLogQuery("Application", PathType.LogName, filter));
+            using var eventReader = new EventLogReader(new EventLogQuery("Application", PathType.LogName, filter));
 
             EventRecord eventInstance = eventReader.ReadEvent();
             string eventsText = "";
 
             while (eventInstance != null)
             {
-                // A record is appended once for each of its properties that contains
-                // applicationName, so one event can appear more than once.
+                // A record is appended once, at the first of its properties that contains
+                // applicationName.
                 foreach (EventProperty ep in eventInstance.Properties)
                 {
                     string s = ep.Value.ToString();
                     if (s.Contains(applicationName))
                     {
                         eventsText += eventInstance.ToXml() + "\r\n";
+                        break;
                     }
                 }
+                eventInstance.Dispose();
                 eventInstance = eventReader.ReadEvent();
             }
 
@@ -411,7 +414,7 @@ namespace Common.Utils
             if (!String.IsNullOrEmpty(eventsText))
             {
                 //write to event viewer a new event meaning that error logs for app was sent and next time started reading from a new point
-                var info = new EventLog("Application", Environment.MachineName, logName);
+                using var info = new EventLog("Application", Environment.MachineName, logName);
                 info.WriteEntry("Error logs for " + applicationName + " have been read successfully", EventLogEntryType.Information, 1001);
             }
 

@@ -33,7 +33,8 @@ namespace Common.App.Settings
                 h2n_use_dynamic_hud = h2n_use_dynamic_hud,
                 hud_type = hud_type,
                 license_settings = license_settings.Copy(),
-                output_dir = output_dir
+                output_dir = output_dir,
+                ui_language = ui_language
             };
         }
         
@@ -89,7 +90,8 @@ namespace Common.App.Settings
                     nickname_prefix = nickname_prefix,
                     currency_name = currency_name,
                     currency_symbol = currency_symbol,
-                    currency_divisor = currency_divisor
+                    currency_divisor = currency_divisor,
+                    convert_plo_to_4cards = convert_plo_to_4cards
                 };
             }
 
