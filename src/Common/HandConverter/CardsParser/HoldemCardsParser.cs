@@ -964,12 +964,14 @@ namespace Common.HandConverter.CardsParser
                 return result;
             }
 
-            // A hand that uses a hole card beats one that only plays the board, unless its hole card
-            // only repeats a board value and both combinations rank the same.
+            // A hand that uses a hole card beats one that only plays the board. When both rank the
+            // same type, the values decide, since that hole card may only repeat a board value.
+            if ((this.PlayersCombo || combo.PlayersCombo) && this.PlayerCombo.combinationType == combo.PlayerCombo.combinationType)
+                return CompareKickerCards(this.PlayerCombo, combo.PlayerCombo);
             if (this.PlayersCombo)
-                return this.PlayerCombo.combinationType != combo.PlayerCombo.combinationType ? 1 : CompareKickerCards(this.PlayerCombo, combo.PlayerCombo);
+                return 1;
             if (combo.PlayersCombo)
-                return this.PlayerCombo.combinationType != combo.PlayerCombo.combinationType ? -1 : CompareKickerCards(this.PlayerCombo, combo.PlayerCombo);
+                return -1;
             // When neither hand uses a hole card, both board combinations must share a type, or
             // the method throws. The full-hand combinations are then compared card by card.
             if (combo.BoardCombo.combinationType != this.BoardCombo.combinationType)
