@@ -42,8 +42,8 @@ namespace Common.HandConverter.CardsParser
         private static Card RandomCard()
         {
             Random rnd = new Random();
-            var rndSuit = (sbyte)(rnd.Next() % 4);
-            var rndVal = (sbyte)(rnd.Next() % 13);
+            var rndSuit = (sbyte)(rnd.Next() % SuitStrings.Count);
+            var rndVal = (sbyte)(rnd.Next() % ValStrings.Count);
             return new Card(rndSuit, rndVal);
         }
         /// <summary>

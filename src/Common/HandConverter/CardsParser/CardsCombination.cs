@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using static Common.HandConverter.CardsParser.CardsCombination;
 
 namespace Common.HandConverter.CardsParser
 {

@@ -221,24 +221,22 @@ namespace Common.HandConverter.CardsParser
         {
             CardValueComparer comparer = new CardValueComparer();
             int i = 1;
-            // maxStreetCounter is the length of the run being scanned; currentStreetCounter is the
-            // longest run closed so far.
-            int maxStreetCounter = 1;
-            int currentStreetCounter = 0;
+            int runLength = 1;
+            int longestRun = 0;
             allCards.Sort(comparer);
             List<Card> streetCards = new List<Card>();
-            List<Card> tempAcardes = new List<Card>();
+            List<Card> lowAceCopies = new List<Card>();
             foreach (Card item in allCards)
             {
                 // Value 12, the highest, is copied at -1 so it can also sit just below 0 and
                 // complete a straight from the bottom.
                 if (item.Val == 12)
                 {
-                    tempAcardes.Add(new Card(item.Suit, -1));
+                    lowAceCopies.Add(new Card(item.Suit, -1));
                 }
             }
             // The copies go to the front, which keeps the list in ascending order.
-            allCards.InsertRange(0, tempAcardes);
+            allCards.InsertRange(0, lowAceCopies);
             while (i < allCards.Count)
             {
                 int streetRange = allCards[i].Val - allCards[i - 1].Val;
@@ -246,8 +244,8 @@ namespace Common.HandConverter.CardsParser
                 // card arrives, so a card standing alone never enters streetCards.
                 if (streetRange == 1)
                 {
-                    maxStreetCounter++;
-                    if (maxStreetCounter == 2)
+                    runLength++;
+                    if (runLength == 2)
                         streetCards.Add(allCards[i - 1]);
 
                     streetCards.Add(allCards[i]);
@@ -255,44 +253,44 @@ namespace Common.HandConverter.CardsParser
                 else if (streetRange > 1)
                 {
                     // A gap ends the run, and its length is compared with the longest run so far.
-                    if (maxStreetCounter > currentStreetCounter)
-                        currentStreetCounter = maxStreetCounter;
+                    if (runLength > longestRun)
+                        longestRun = runLength;
                     // Runs of two to four cards are taken back out of the end of streetCards; runs
                     // of five or more stay.
-                    if (maxStreetCounter < 5 && maxStreetCounter > 1)
+                    if (runLength < 5 && runLength > 1)
                     {
-                        int bottom = streetCards.Count - maxStreetCounter;
+                        int bottom = streetCards.Count - runLength;
                         for (int j = streetCards.Count - 1; j >= bottom; --j)
                             streetCards.RemoveAt(j);
                     }
-                    maxStreetCounter = 1;
+                    runLength = 1;
                 }
 
                 ++i;
             }
             // The last run is not closed by a gap, so it is measured after the loop, and a run of
             // two to four cards is taken back out as a gap would.
-            if (maxStreetCounter > currentStreetCounter)
+            if (runLength > longestRun)
             {
-                currentStreetCounter = maxStreetCounter;
+                longestRun = runLength;
             }
-            if (maxStreetCounter < 5 && maxStreetCounter > 1)
-                streetCards.RemoveRange(streetCards.Count - maxStreetCounter, maxStreetCounter);
+            if (runLength < 5 && runLength > 1)
+                streetCards.RemoveRange(streetCards.Count - runLength, runLength);
             // The -1 copies are removed again, leaving the caller's list with only its own cards,
             // sorted.
-            foreach (Card item in tempAcardes)
+            foreach (Card item in lowAceCopies)
             {
                 int deleteIndex = allCards.IndexOf(item);
                 if (deleteIndex > -1)
                     allCards.RemoveAt(deleteIndex);
             }
 
-            if (currentStreetCounter >= 5)
+            if (longestRun >= 5)
             {
                 CardsCombination checkCombo = new CardsCombination();
                 // For more than five in a row the five highest are kept. For example, values 3 to
                 // 9 give 5 to 9.
-                if (currentStreetCounter > 5)
+                if (longestRun > 5)
                 {
                     int k = streetCards.Count - 1;
                     int z = 0;
@@ -513,29 +511,29 @@ namespace Common.HandConverter.CardsParser
                             // run of four, so careCardValue is 9, and every other card is dropped.
                             checkCombo.combinationCards.Sort(comparer);
                             int careCardValue = -1;
-                            bool findPred = false;
-                            int koliCare = 1;
-                            for (int ww = 0; !findPred && ww < checkCombo.combinationCards.Count - 1; ++ww)
+                            bool careFound = false;
+                            int sameValueCount = 1;
+                            for (int ww = 0; !careFound && ww < checkCombo.combinationCards.Count - 1; ++ww)
                             {
                                 if (checkCombo.combinationCards[ww].Val == checkCombo.combinationCards[ww + 1].Val)
                                 {
                                     careCardValue = checkCombo.combinationCards[ww].Val;
-                                    koliCare++;
+                                    sameValueCount++;
                                 }
-                                else if (koliCare == 4)
+                                else if (sameValueCount == 4)
                                 {
-                                    findPred = true;
+                                    careFound = true;
                                 }
                                 else
-                                    koliCare = 1;
+                                    sameValueCount = 1;
                             }
                             // A run of four that reaches the end of the list is not followed by a
                             // value change, so it is confirmed here.
-                            if (koliCare == 4)
+                            if (sameValueCount == 4)
                             {
-                                findPred = true;
+                                careFound = true;
                             }
-                            if (!findPred)
+                            if (!careFound)
                                 throw new Exception("Cannot find 4 the same cards in care");
                             if (careCardValue == -1)
                                 throw new Exception("Didn't find care val");
@@ -555,17 +553,17 @@ namespace Common.HandConverter.CardsParser
                         checkCombo.comboVals.Add(checkCombo.combinationCards[0].Val);
                         // The kicker is the highest card outside the four. If only four cards were
                         // given, none exists and the method throws.
-                        List<Card> deleteCards = new List<Card>();
+                        List<Card> otherCards = new List<Card>();
                         foreach (Card card in allCards)
                         {
                             if (!checkCombo.combinationCards.Contains(card))
-                                deleteCards.Add(card);
+                                otherCards.Add(card);
                         }
                         checkCombo.kickers.Clear();
-                        if (deleteCards.Count > 0)
+                        if (otherCards.Count > 0)
                         {
-                            deleteCards.Sort(comparer);
-                            checkCombo.kickers.Add(deleteCards[deleteCards.Count - 1]);
+                            otherCards.Sort(comparer);
+                            checkCombo.kickers.Add(otherCards[otherCards.Count - 1]);
                         }
                         else
                             throw new Exception("Cannot find kicker for care");
@@ -574,44 +572,44 @@ namespace Common.HandConverter.CardsParser
                         if (checkCombo.combinationCards.Count < 5)
                             throw new Exception("Wrong card count for FullHouse");
                         // Counts how many grouped cards share each value.
-                        Dictionary<int, int> fullHouseKolyVals = new Dictionary<int, int>();
+                        Dictionary<int, int> fullHouseValCounts = new Dictionary<int, int>();
                         checkCombo.combinationCards.Sort(comparer);
                         foreach (Card card in checkCombo.combinationCards)
                         {
-                            if (!fullHouseKolyVals.ContainsKey(card.Val))
-                                fullHouseKolyVals[card.Val] = 1;
+                            if (!fullHouseValCounts.ContainsKey(card.Val))
+                                fullHouseValCounts[card.Val] = 1;
                             else
-                                fullHouseKolyVals[card.Val]++;
+                                fullHouseValCounts[card.Val]++;
                         }
                         // The three is the highest value held exactly three times. The pair is the
                         // highest other value held at least twice. Example: 9,9,9,7,7,4,4 gives
                         // comboVals [9,7] and drops the fours.
-                        int maxTries = -1;
-                        int minTries = -1;
-                        foreach (KeyValuePair<int, int> pair in fullHouseKolyVals)
+                        int fullHouseThreeVal = -1;
+                        int fullHousePairVal = -1;
+                        foreach (KeyValuePair<int, int> pair in fullHouseValCounts)
                         {
                             int val = pair.Key;
-                            if (fullHouseKolyVals[val] == 3 && val > maxTries)
-                                maxTries = val;
+                            if (fullHouseValCounts[val] == 3 && val > fullHouseThreeVal)
+                                fullHouseThreeVal = val;
                         }
-                        foreach (KeyValuePair<int, int> pair in fullHouseKolyVals)
+                        foreach (KeyValuePair<int, int> pair in fullHouseValCounts)
                         {
                             int val = pair.Key;
-                            if (fullHouseKolyVals[val] >= 2 && val > minTries && val != maxTries)
-                                minTries = val;
+                            if (fullHouseValCounts[val] >= 2 && val > fullHousePairVal && val != fullHouseThreeVal)
+                                fullHousePairVal = val;
                         }
 
-                        if (maxTries < 0 || minTries < 0)
+                        if (fullHouseThreeVal < 0 || fullHousePairVal < 0)
                             throw new Exception("Cannot find card values for FullHouse");
                         checkCombo.comboVals.Clear();
-                        checkCombo.comboVals.Add(maxTries);
-                        checkCombo.comboVals.Add(minTries);
+                        checkCombo.comboVals.Add(fullHouseThreeVal);
+                        checkCombo.comboVals.Add(fullHousePairVal);
                         checkCombo.kickers.Clear();
                         // A full house has no kickers; only the cards of the two chosen values
                         // stay.
                         for (int ww = checkCombo.combinationCards.Count - 1; ww >= 0; --ww)
                         {
-                            if (checkCombo.combinationCards[ww].Val != maxTries && checkCombo.combinationCards[ww].Val != minTries)
+                            if (checkCombo.combinationCards[ww].Val != fullHouseThreeVal && checkCombo.combinationCards[ww].Val != fullHousePairVal)
                             {
                                 checkCombo.combinationCards.RemoveAt(ww);
                             }
@@ -621,19 +619,19 @@ namespace Common.HandConverter.CardsParser
                         if (checkCombo.combinationCards.Count < 3)
                             throw new Exception("Wrong cards count in combination for three");
                         // Keeps the highest value held three times as comboVals[0].
-                        Dictionary<int, int> threeValsKoli = new Dictionary<int, int>();
+                        Dictionary<int, int> threeValCounts = new Dictionary<int, int>();
                         foreach (Card card in checkCombo.combinationCards)
                         {
-                            if (!threeValsKoli.ContainsKey(card.Val))
-                                threeValsKoli[card.Val] = 1;
+                            if (!threeValCounts.ContainsKey(card.Val))
+                                threeValCounts[card.Val] = 1;
                             else
-                                threeValsKoli[card.Val]++;
+                                threeValCounts[card.Val]++;
                         }
                         int threeVal = -1;
-                        foreach (KeyValuePair<int, int> pair in threeValsKoli)
+                        foreach (KeyValuePair<int, int> pair in threeValCounts)
                         {
                             int val = pair.Key;
-                            if (threeValsKoli[val] == 3)
+                            if (threeValCounts[val] == 3)
                             {
                                 if (threeVal < val)
                                     threeVal = val;
@@ -648,17 +646,17 @@ namespace Common.HandConverter.CardsParser
                         // Up to two kickers are taken from the top of the ascending sort, skipping
                         // the three's own cards.
                         allCards.Sort(comparer);
-                        int koli = allCards.Count - 1;
-                        int koliKicker = 2;
-                        while (koliKicker > 0 && koli >= 0)
+                        int cardIndex = allCards.Count - 1;
+                        int kickersLeft = 2;
+                        while (kickersLeft > 0 && cardIndex >= 0)
                         {
                             
-                            if (!checkCombo.combinationCards.Contains(allCards[koli]))
+                            if (!checkCombo.combinationCards.Contains(allCards[cardIndex]))
                             {
-                                checkCombo.kickers.Add(allCards[koli]);
-                                koliKicker--;
+                                checkCombo.kickers.Add(allCards[cardIndex]);
+                                kickersLeft--;
                             }
-                            koli--;
+                            cardIndex--;
                         }
                         break;
                     case CombinationType.TwoPairs:
@@ -667,34 +665,34 @@ namespace Common.HandConverter.CardsParser
                         // Keeps the two highest pairs. With 10,10,6,6,3,3,2, the threes leave the
                         // combination, and one of them becomes the kicker because it is the
                         // highest card left.
-                        Dictionary<int, int> twoPairsKoli = new Dictionary<int, int>();
+                        Dictionary<int, int> twoPairsValCounts = new Dictionary<int, int>();
                         foreach (Card card in checkCombo.combinationCards)
                         {
-                            if (!twoPairsKoli.ContainsKey(card.Val))
+                            if (!twoPairsValCounts.ContainsKey(card.Val))
                             {
-                                twoPairsKoli[card.Val] = 1;
+                                twoPairsValCounts[card.Val] = 1;
                             }
                             else
-                                twoPairsKoli[card.Val]++;
+                                twoPairsValCounts[card.Val]++;
                         }
                         int valFirstPair = -1;
                         int valSecondPair = -1;
                         //находим пару с максимальным значением
-                        foreach (KeyValuePair<int, int> pair in twoPairsKoli)
+                        foreach (KeyValuePair<int, int> pair in twoPairsValCounts)
                         {
                             int val = pair.Key;
-                            if ((twoPairsKoli[val] == 2) && (val > valFirstPair))
+                            if ((twoPairsValCounts[val] == 2) && (val > valFirstPair))
                                 valFirstPair = val;
                         }
                         if (valFirstPair < 0)
                             throw new Exception("Max pair value for two pairs not found");
                         //ищем вторую пару
-                        foreach (KeyValuePair<int, int> pair in twoPairsKoli)
+                        foreach (KeyValuePair<int, int> pair in twoPairsValCounts)
                         {
                             int val = pair.Key;
                             // The second pair must be below the first, so the same value is never
                             // chosen twice.
-                            if (((twoPairsKoli[val] == 2) && (val > valSecondPair)) && (val < valFirstPair))
+                            if (((twoPairsValCounts[val] == 2) && (val > valSecondPair)) && (val < valFirstPair))
                                 valSecondPair = val;
                         }
                         if (valSecondPair < 0)
@@ -727,16 +725,16 @@ namespace Common.HandConverter.CardsParser
                             throw new Exception("Wrong cards count for pair combination");
                         // pairVal is the highest value among the grouped cards, and only its two
                         // cards stay.
-                        Dictionary<int, int> pairValsKoli = new Dictionary<int, int>();
+                        Dictionary<int, int> pairValCounts = new Dictionary<int, int>();
                         foreach (Card card in checkCombo.combinationCards)
                         {
-                            if (!pairValsKoli.ContainsKey(card.Val))
-                                pairValsKoli[card.Val] = 1;
+                            if (!pairValCounts.ContainsKey(card.Val))
+                                pairValCounts[card.Val] = 1;
                             else
-                                pairValsKoli[card.Val]++;
+                                pairValCounts[card.Val]++;
                         }
                         int pairVal = -1;
-                        foreach (KeyValuePair<int, int> pair in pairValsKoli)
+                        foreach (KeyValuePair<int, int> pair in pairValCounts)
                         {
                             int val = pair.Key;
                             if (val > pairVal)

@@ -5,7 +5,6 @@
  * uses that combination's cards to choose which hole cards to drop.
  */
 using ClubGG_converter.ClubGG;
-using Common.HandConverter.CardsParser;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,22 +23,22 @@ namespace Common.HandConverter.CardsParser
         /// </summary>
         private void InitAllCombosList()
         {
-            int kol = board.Count;
+            int cardCount = board.Count;
             allOmahaCombos.Clear();
             List<List<Card>> allBoardCombos = new List<List<Card>>();
-            for (int i = 0; i < kol; ++i) {
-                for (int j = i + 1; j < kol; ++j) {
-                    for (int k = j + 1; k < kol; ++k) {
+            for (int i = 0; i < cardCount; ++i) {
+                for (int j = i + 1; j < cardCount; ++j) {
+                    for (int k = j + 1; k < cardCount; ++k) {
                         List<Card> boardCombo = new List<Card>() { board[i], board[j], board[k] };
                         allBoardCombos.Add(boardCombo);
                     }
                 }
             }
-            kol = this.cards.Count;
+            cardCount = this.cards.Count;
             List<List<Card>> allPlayerCombos = new List<List<Card>>();
-            for (int i = 0; i < kol; ++i)
+            for (int i = 0; i < cardCount; ++i)
             {
-                for (int j = i + 1; j < kol; ++j)
+                for (int j = i + 1; j < cardCount; ++j)
                 {
                     List<Card> playerCombo = new List<Card>() { cards[i], cards[j]};
                     allPlayerCombos.Add(playerCombo);
@@ -66,40 +65,40 @@ namespace Common.HandConverter.CardsParser
         /// </summary>
         private void InitMaxCombo()
         {
-            Dictionary<int, int> kolWin = new Dictionary<int, int>();
+            Dictionary<int, int> winCounts = new Dictionary<int, int>();
             for (int i = 0; i < allOmahaCombos.Count; ++i)
                 for (int j = i + 1; j < allOmahaCombos.Count; ++j)
                 {
                     if (allOmahaCombos[i] != null && (allOmahaCombos[j] != null))
                     {
-                        if (!kolWin.ContainsKey(i))
-                            kolWin[i] = 0;
-                        if (!kolWin.ContainsKey(j))
-                            kolWin[j] = 0;
-                        int comparer;
+                        if (!winCounts.ContainsKey(i))
+                            winCounts[i] = 0;
+                        if (!winCounts.ContainsKey(j))
+                            winCounts[j] = 0;
+                        int compareResult;
                         try
                         {
-                            comparer = allOmahaCombos[i].CompareCombination(allOmahaCombos[j]);
+                            compareResult = allOmahaCombos[i].CompareCombination(allOmahaCombos[j]);
                         }
                         catch (Exception ex)
                         {
                             throw new Exception(string.Format("Error comparing combination with error message {0}", ex));
                         }
-                        if (comparer > 0)
-                            kolWin[i]++;
-                        else if (comparer < 0)
-                            kolWin[j]++;
+                        if (compareResult > 0)
+                            winCounts[i]++;
+                        else if (compareResult < 0)
+                            winCounts[j]++;
                     }
                 }
 
             int maxWin = 0;
             int result = -1;
-            foreach (KeyValuePair<int, int> val in kolWin)
+            foreach (KeyValuePair<int, int> val in winCounts)
             {
                 int num = val.Key;
-                if (kolWin[num] > maxWin)
+                if (winCounts[num] > maxWin)
                 {
-                    maxWin = kolWin[num];
+                    maxWin = winCounts[num];
                     result = num;
                 }
             }
@@ -156,11 +155,11 @@ namespace Common.HandConverter.CardsParser
             List<Card> all_unused_cards = new List<Card>(this.cards);
 
             // Without a resultCombo, as with fewer than three board cards, no hole card is used.
-            foreach (var resultCombo in this.resultCombo == null ? new List<Card>() : this.resultCombo.PlayerCombo.combinationCards)
+            foreach (var comboCard in this.resultCombo == null ? new List<Card>() : this.resultCombo.PlayerCombo.combinationCards)
             {
-                if (all_unused_cards.Contains(resultCombo))
+                if (all_unused_cards.Contains(comboCard))
                 {
-                    all_unused_cards.RemoveAt(all_unused_cards.IndexOf(resultCombo));
+                    all_unused_cards.RemoveAt(all_unused_cards.IndexOf(comboCard));
                 }
             }
 
@@ -171,9 +170,9 @@ namespace Common.HandConverter.CardsParser
                     break;
                 if (res_cds.Contains(all_unused_cards[i]))
                 {
-                    int hk = res_cds.IndexOf(all_unused_cards[i]);
-                    out_removed_cds.Add(res_cds[hk].ToString());
-                    res_cds.RemoveAt(hk);
+                    int removeIndex = res_cds.IndexOf(all_unused_cards[i]);
+                    out_removed_cds.Add(res_cds[removeIndex].ToString());
+                    res_cds.RemoveAt(removeIndex);
                 }
             }
 
