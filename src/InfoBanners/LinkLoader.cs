@@ -127,12 +127,12 @@ namespace InfoBanners
                 {
                     JObject responseManager = JObject.Parse(responseInfoData);
                     string jsonData = responseManager.SelectToken("data").ToString();
-                    JArray bannersResponseArray = JArray.Parse(jsonData);
+                    JArray infoResponseArray = JArray.Parse(jsonData);
                     // Each object in data may carry any mix of keys, and recognised keys overwrite
                     // the stored link, so if two records both have mail, the later one wins.
-                    foreach (var bannerRecord in bannersResponseArray.Children<JObject>())
+                    foreach (var infoRecord in infoResponseArray.Children<JObject>())
                     {
-                        foreach (JProperty property in bannerRecord.Properties())
+                        foreach (JProperty property in infoRecord.Properties())
                         {
                             string name = property.Name;
                             string value = property.Value.ToString();

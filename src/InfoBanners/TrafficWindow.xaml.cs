@@ -107,11 +107,11 @@ namespace InfoBanners
             }
         }
 
-        private void TrafficShownStatusToMainWindInvoker(bool webmanual_shown_status)
+        private void TrafficShownStatusToMainWindInvoker(bool traffic_shown_status)
         {
             try
             {
-                trafficShownStatusToMainWind?.Invoke(webmanual_shown_status);
+                trafficShownStatusToMainWind?.Invoke(traffic_shown_status);
             }
             catch (Exception)
             { }

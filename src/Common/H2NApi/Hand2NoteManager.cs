@@ -165,7 +165,7 @@ namespace Common.H2NApi
                     // The saved room setting picks which room Hand2Note files the hand under, and
                     // the hand id becomes the game number that the later deal, action and history
                     // messages refer back to.
-                    HandStartMessage handStart = new HandStartMessage((H2nPokerRooms)Settings.convert_settings.h2n_output_format, hand.id);
+                    HandStartMessage handStart = new HandStartMessage(Settings.convert_settings.h2n_output_format, hand.id);
                     
                     // Stakes, ante and stacks are kept in hundredths, so for example a big blind
                     // of 250 is sent as 2.5.
@@ -296,7 +296,7 @@ namespace Common.H2NApi
                     // The text is passed through unchanged, tagged as the Original format under
                     // the configured room.
                     HandHistoryFormats h2n_format = HandHistoryFormats.Original;
-                    HandHistoryMessage handHistory = new HandHistoryMessage((H2nPokerRooms)Settings.convert_settings.h2n_output_format, hand.id, h2n_format, hand_text );
+                    HandHistoryMessage handHistory = new HandHistoryMessage(Settings.convert_settings.h2n_output_format, hand.id, h2n_format, hand_text );
                     Hand2Note.Api.Hand2Note.Send(handHistory);
                     logger.WriteVerbose($"Hand finished message for hand {handHistory.GameNumber}");
                     b_res = true;

@@ -283,7 +283,7 @@ namespace Common.Utils
         /// Deletes log files older than five days. Each failed delete is logged on its own, and the
         /// failures are totalled in one final warning. Empty subfolders are left in place.
         /// </summary>
-        public static void CleadLogsDir()
+        public static void CleanLogsDir()
         {
             const int AGE_IN_DAYS = 5;
             var old_files = GetOldFiles(LOGS_DIR, AGE_IN_DAYS);
@@ -316,7 +316,7 @@ namespace Common.Utils
         }
 
         /// <summary>
-        /// Sizes are measured before CleadLogsDir runs at the end, so the warnings describe the
+        /// Sizes are measured before CleanLogsDir runs at the end, so the warnings describe the
         /// folder as it was before cleanup.
         /// </summary>
         public static void PerformDiagnosticsCheck(string converter_output_dir)
@@ -351,7 +351,7 @@ namespace Common.Utils
                 string processes = "Running processes diagnostic report:\n" + Diagnostics.GetProcessLoadList();
                 Logger.GetLogger("Diag").WriteInfo(processes, true, true, "Diagnostics");
             }
-            Diagnostics.CleadLogsDir();
+            Diagnostics.CleanLogsDir();
         }
 
 
@@ -368,9 +368,9 @@ namespace Common.Utils
             if (onlyUnsent)
             {
                 string query = $"*[System/Provider/@Name='{logName}' and System/EventID=1001]";
-                using var eventReader2 = new EventLogReader(new EventLogQuery("Application", PathType.LogName, query));
+                using var markerReader = new EventLogReader(new EventLogQuery("Application", PathType.LogName, query));
 
-                EventRecord record = eventReader2.ReadEvent();
+                EventRecord record = markerReader.ReadEvent();
                 while (record != null)
                 {
                     // The latest marker wins, because timeFrom only moves forward. Records without
@@ -378,7 +378,7 @@ namespace Common.Utils
                     if (record.TimeCreated != null && record.TimeCreated > timeFrom)
                         timeFrom = (DateTime)record.TimeCreated;
                     record.Dispose();
-                    record = eventReader2.ReadEvent();
+                    record = markerReader.ReadEvent();
                 }
             }
 
