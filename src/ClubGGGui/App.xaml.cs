@@ -36,8 +36,7 @@ namespace ClubGGGui
 
 		public new int Run()
 		{
-			int result = base.Run();
-			return result;
+			return base.Run();
 		}
 		/// <summary>
 		/// Maps each supported language code to this app's string resources;

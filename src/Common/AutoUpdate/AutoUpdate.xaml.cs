@@ -66,7 +66,7 @@ namespace Common.AutoUpdate
         {
             Boolean? result = false;
             // Without the version history there is no file to download, so no dialog is shown.
-            if (checkNewVerTh())
+            if (checkNewVer())
             {
                 if (loadVersionsData())
                     result = ShowDialog();
@@ -74,7 +74,7 @@ namespace Common.AutoUpdate
             return result == true;
         }
         
-        private Boolean checkNewVerTh()
+        private Boolean checkNewVer()
         {
             int ver_on_serv = getVerOnServ();
             if (VersionUtils.VersionFromDotted(app_ver) < ver_on_serv)
@@ -101,9 +101,8 @@ namespace Common.AutoUpdate
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.ToString();
                 return false;
             }
 
@@ -123,9 +122,8 @@ namespace Common.AutoUpdate
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.ToString();
                 return false;
             }
             discription.Text = ver_discription;
@@ -150,9 +148,8 @@ namespace Common.AutoUpdate
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.ToString();
                 return ver_on_serv;
             }
             // An answer that is not a number counts as no newer version.
@@ -225,9 +222,8 @@ namespace Common.AutoUpdate
                 {
                     File.Delete(path);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    e.ToString();
                     return null;
                 }
             }

@@ -182,8 +182,7 @@ namespace Common.HandConverter
             var hv = new HandValidator(hand);
             if (!hv.isHandInited())
                 return false;
-            bool is_valid_hand = hv.isHandValid();
-            return is_valid_hand;
+            return hv.isHandValid();
         }
         //начать новый хенд   
         public virtual void startNewHand(long hand_id, int dealer_seat)

@@ -390,13 +390,6 @@ namespace Common.HandConverter
         /// </summary>
         private void checkRound()
         {
-            List<String> round_names = new List<String>();
-            round_names.Add("PREFLOP");
-            round_names.Add("FLOP");
-            round_names.Add("TURN");
-            round_names.Add("RIVER");
-            round_names.Add("START");
-
             // Each round's action list is checked on its own, and the first-bet flag is reset per
             // round.
             foreach (var roundCol in hand.actions)

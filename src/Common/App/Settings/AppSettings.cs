@@ -11,7 +11,6 @@ using System.Reflection;
 using Common.Hud;
 using Newtonsoft.Json;
 using Common.HandConverter;
-using static Common.App.Settings.AppSettings;
 using System.IO;
 using System.Diagnostics;
 using Common.H2NApi;
@@ -184,12 +183,12 @@ namespace Common.App.Settings
         private SettingsManager()
         {
             Process process = Process.GetCurrentProcess();
-            string session_uid_dir_location = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), process.ProcessName);
-            if (!Directory.Exists(session_uid_dir_location))
+            string settings_dir_location = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), process.ProcessName);
+            if (!Directory.Exists(settings_dir_location))
             {
-                Directory.CreateDirectory(session_uid_dir_location);
+                Directory.CreateDirectory(settings_dir_location);
             }
-            _settings_file_name = Path.Combine(session_uid_dir_location, typeof(SettingsType).Name + ".json");
+            _settings_file_name = Path.Combine(settings_dir_location, typeof(SettingsType).Name + ".json");
         }
 
         /// <summary>
