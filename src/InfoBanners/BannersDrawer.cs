@@ -26,7 +26,7 @@ namespace InfoBanners
         private Image m_closeBanners;
         private Window m_mainWindow;
         private string m_apiLink = "";
-        private string apiLink = "https://old.raldador.com/api.php?mode=soft_banners_ctl_crm_ui&do=apiSoftBannersGet&soft_id=&key=YOUR_API_KEY";
+        private string apiLinkTemplate = "https://old.raldador.com/api.php?mode=soft_banners_ctl_crm_ui&do=apiSoftBannersGet&soft_id=&key=YOUR_API_KEY";
         private string m_currLink = "https://raldador.com/";
         private bool m_drawingStatus = true;
 
@@ -34,7 +34,7 @@ namespace InfoBanners
         {
             // Inserts the id after the empty soft_id parameter, e.g. softId 42 turns &soft_id=
             // into &soft_id=42.
-            m_apiLink = apiLink.Replace("&soft_id=", "&soft_id=" + softId.ToString());
+            m_apiLink = apiLinkTemplate.Replace("&soft_id=", "&soft_id=" + softId.ToString());
             string currPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string storePath = Path.Combine(currPath, "BannersStore");
             m_banners = new Banners();
